@@ -13,7 +13,7 @@ namespace AppServerClient
         /// <summary>
         /// Must be called first; it creates the service channel used by every other method.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         /// <summary>
         /// Returns the service result; pDataOUT gets the service's output array.
@@ -47,8 +47,8 @@ namespace AppServerClient
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         /// <summary>
         /// Shown to the user when a call fails through a timeout or a dropped connection and is not
         /// retried.
@@ -64,7 +64,7 @@ namespace AppServerClient
             // Builds a fresh channel from the last values given to Set_Appserver and logs in again
             // with the last login input. If neither has been called since construction, these
             // fields are still null.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 // Login result 1 counts as failure; a CommunicationException or TimeoutException
@@ -74,11 +74,11 @@ namespace AppServerClient
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new ServiceWrapper<ServiceReference.IGatewayService>(valueA, valueB).Channel;
+            g_host = host;
+            g_port = port;
+            com = new ServiceWrapper<ServiceReference.IGatewayService>(host, port).Channel;
         }
 
         /// <summary>
