@@ -166,8 +166,7 @@ namespace AppServerClient
 
             try
             {
-                object data_out = com.AS_DataRequest(ProviderName, param);
-                return data_out;
+                return com.AS_DataRequest(ProviderName, param);
             }
             catch (FaultException ex)
             {
@@ -454,8 +453,7 @@ namespace AppServerClient
             try
             {
                 object[] parameters = (object[])pDataIN;
-                int result = com.GenerarRMT(parameters);
-                return result;
+                return com.GenerarRMT(parameters);
             }
             catch (FaultException ex)
             {
